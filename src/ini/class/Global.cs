@@ -38,7 +38,7 @@ namespace FENLANIX.Class.ini {
 			System.Xml.XmlTextWriter Writer=null; 
 
 			System.Type BasePath = typeof(FENLANIX.Class.DBExpress); 
-			string configPath=ini.Globals.ApplicationPhyPath + @"\bin\" + BasePath.Namespace + ".Config";			
+			string configPath=System.IO.Path.Combine(ini.Globals.ApplicationPhyPath, "bin", BasePath.Namespace + ".Config");			
 			string configValue="";
 			try 
 			{
