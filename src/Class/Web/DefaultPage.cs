@@ -171,10 +171,10 @@ namespace FENLANIX.Class {
 
 				if(SetSelected != null && SetSelected != string.Empty)
 				{   
-					for(int i=0;i<Area.GetLength(0);i++)
+					for(int i=0;i<BindObj.Items.Count;i++)
 					{
 						BindObj.Items[i].Selected = false;
-						if (Area.GetValue(i).ToString().IndexOf(SetSelected) >= 0) BindObj.Items[i].Selected = true; 
+						if (BindObj.Items[i].Value.IndexOf(SetSelected) >= 0) BindObj.Items[i].Selected = true; 
 					}
 				}			
 				BindObj.Dispose();
