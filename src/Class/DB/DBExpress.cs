@@ -137,6 +137,7 @@ namespace FENLANIX.Class {
 		/// <param name="SqlCmd">要執行的Sql指令</param>
 		public bool ExecSqlCmd(string SqlCmd)
 		{
+			if(ObjConn == null) OpenDB();
 			try 
 			{
 				ObjCmd = new OleDbCommand(SqlCmd,ObjConn); 
@@ -165,6 +166,7 @@ namespace FENLANIX.Class {
 		public System.Data.DataView GetDataView(string SqlCmd,string TableName)
 		{    
 			bool IsFill=false; 
+			if(ObjConn == null) OpenDB();
 			if (ds==null) ds = new System.Data.DataSet(); 
 			if (ObjAdp==null) ObjAdp = new OleDbDataAdapter(SqlCmd,ObjConn);
 			else ObjAdp.SelectCommand.CommandText=SqlCmd; 
