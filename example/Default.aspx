@@ -21,6 +21,7 @@
 </script>
 <html>
 <head>
+	<meta http-equiv="Content-Type" content="text/html; charset=utf-8">
 	<title><%= GetAppSetting("SiteTitle", string.Empty) %></title>
 	<% jsCalendar(); %>
 </head>

@@ -42,6 +42,6 @@ python3 "$here/../stubs/asp_session.py" $((PORT + 2)) > "$run/asp.log" 2>&1 &
 echo $! > "$run/pids"
 fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$((PORT + 1)) > "$run/fastcgi.log" 2>&1 &
 echo $! >> "$run/pids"
-nginx -p "$run" -c "$run/nginx.conf" -e "$run/nginx.log" &
+nginx -p "$run" -c "$run/nginx.conf" -e "$run/nginx.log" >> "$run/nginx.log" 2>&1 &
 echo $! >> "$run/pids"
 echo "http://127.0.0.1:$PORT/ (停止: kill \$(cat $run/pids))"

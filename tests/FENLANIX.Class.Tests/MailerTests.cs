@@ -45,7 +45,7 @@ namespace FENLANIX.Class.Tests
 				{
 					SiteFixture.WaitPort(port);
 					Mailer ObjMail = Message(port);
-					Assert.Equal(1, ObjMail.Attachments.Count);
+					Assert.Single(ObjMail.Attachments);
 					Assert.True(ObjMail.SendMail());
 					string[] mails = Directory.GetFiles(Path.Combine(Folder, "Maildir", "new"));
 					Assert.Single(mails);
