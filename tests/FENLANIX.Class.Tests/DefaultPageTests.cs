@@ -21,6 +21,21 @@ namespace FENLANIX.Class.Tests
 		}
 
 		[Fact]
+		public void GetFENLANIXConfig_WritesTheDefaultsToBinWhenTheFileIsMissing()
+		{
+			string config = Path.Combine(Site.SitePath, "bin", "FENLANIX.Class.Config");
+			string kept = File.ReadAllText(config);
+			File.Delete(config);
+			try
+			{
+				SiteFixture.Fetch("Jobs.aspx?job=config");
+				Assert.Contains("<add key=\"Area\" value=\"0,全國|A,台北市|B,台中市|C,基隆市|", File.ReadAllText(config));
+				Assert.Equal(new[] { "B,台中市", "C,基隆市 selected", "error:" }, SiteFixture.Fetch("Jobs.aspx?job=area&get=BC&sel=C").Split('\n'));
+			}
+			finally { File.WriteAllText(config, kept); }
+		}
+
+		[Fact]
 		public void GenerateExcel_WritesChinaFieldNamesAndDates_UnderDownLoadPath()
 		{
 			string xls = File.ReadAllText(Path.Combine(Site.SitePath, "TEMP", SiteFixture.Fetch("Jobs.aspx?job=excel")));
