@@ -16,21 +16,24 @@ namespace FENLANIX.Class.Tests
 		[Fact]
 		public void GetFENLANIXConfig_ReadsTheSiteConfig_AndGetAppSetting_ReadsWebConfig()
 		{
-			Assert.Equal(new[] { "Cle_No清除機構代碼|Cle_Name清除機構名稱|Cle_Date申報日期", "預設值", "FENLANIX.Class 範例" },
+			Assert.Equal(new[] { "Cle_No清除機構代碼|Cle_Name清除機構名稱|Cle_Date申報日期", "預設值", "FENLANIX.Class 範例", "預設值" },
 				SiteFixture.Fetch("Jobs.aspx?job=config").Split('\n'));
 		}
 
 		[Fact]
-		public void GetFENLANIXConfig_WritesTheDefaultsToBinWhenTheFileIsMissing()
+		public void GetFENLANIXConfig_WritesTheDefaultsToBinWhenTheFileIsMissing_AndKeepsAMalformedOne()
 		{
 			string config = Path.Combine(Site.SitePath, "bin", "FENLANIX.Class.Config");
 			string kept = File.ReadAllText(config);
 			File.Delete(config);
 			try
 			{
-				SiteFixture.Fetch("Jobs.aspx?job=config");
+				Assert.StartsWith("\n預設值\n", SiteFixture.Fetch("Jobs.aspx?job=config"));
 				Assert.Contains("<add key=\"Area\" value=\"0,全國|A,台北市|B,台中市|C,基隆市|", File.ReadAllText(config));
 				Assert.Equal(new[] { "B,台中市", "C,基隆市 selected", "error:" }, SiteFixture.Fetch("Jobs.aspx?job=area&get=BC&sel=C").Split('\n'));
+				File.WriteAllText(config, "<Configuration><add key=\"Area\"");
+				Assert.StartsWith("\n預設值\n", SiteFixture.Fetch("Jobs.aspx?job=config"));
+				Assert.Equal("<Configuration><add key=\"Area\"", File.ReadAllText(config));
 			}
 			finally { File.WriteAllText(config, kept); }
 		}
@@ -39,11 +42,11 @@ namespace FENLANIX.Class.Tests
 		public void GenerateExcel_WritesChinaFieldNamesAndDates_UnderDownLoadPath()
 		{
 			string xls = File.ReadAllText(Path.Combine(Site.SitePath, "TEMP", SiteFixture.Fetch("Jobs.aspx?job=excel")));
-			Assert.Contains("<TR><TD>清除機構代碼</TD><TD>申報日期</TD></TR>", xls);
-			Assert.Contains("<TR><TD>A001</TD><TD Class=\"DateTime\">2026/12/10 08:05:09</TD></TR>", xls);
+			Assert.Contains("<TR><TD>清除機構代碼</TD><TD>申報日期</TD><TD>DATE</TD></TR>", xls);
+			Assert.Contains("<TR><TD>A001</TD><TD Class=\"DateTime\">2026/12/10 08:05:09</TD><TD></TD></TR>", xls);
 
 			xls = File.ReadAllText(Path.Combine(Site.SitePath, "TEMP", SiteFixture.Fetch("Jobs.aspx?job=excel&readrow=1")));
-			Assert.Contains("<TR><TD>*A002*</TD><TD Class=\"DateTime\">2026/01/02 23:00:00</TD></TR>", xls);
+			Assert.Contains("<TR><TD>*A002*</TD><TD Class=\"DateTime\">2026/01/02 23:00:00</TD><TD></TD></TR>", xls);
 		}
 
 		[Fact]
@@ -88,6 +91,7 @@ namespace FENLANIX.Class.Tests
 		{
 			DefaultPage page = new DefaultPage();
 			Assert.Equal("'O''Neil'", page.ValidSqlData("O'Neil", SqlDbType.NVarChar));
+			Assert.Equal("'O''Neil'", page.ValidSqlData("O'Neil", SqlDbType.NChar));
 			Assert.Equal("'2026/12/10'", page.ValidSqlData("2026/12/10", SqlDbType.DateTime));
 			Assert.Equal("12", page.ValidSqlData("'12'", SqlDbType.Int));
 			Assert.Equal("3.5", page.ValidSqlData("3.5", SqlDbType.Decimal));

@@ -53,7 +53,8 @@ namespace FENLANIX.Class.Tests
 					Assert.Contains("Subject: FENLANIX report", text);
 					Assert.Contains("report.txt", text);
 					Assert.Contains(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("report text")), text);
-					Assert.Contains("<p>第一行</p><p>second</p><BR><BR>", text);
+					Assert.Contains("<p>第一行</p>\n<p>second</p>\n", text);
+					Assert.DoesNotContain("<BR>", text);
 				}
 				finally { smtpd.Kill(); }
 			}

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace FENLANIX.Class.Tests
@@ -6,7 +7,8 @@ namespace FENLANIX.Class.Tests
 	[Collection("site")]
 	public class SQLExpressTests
 	{
-		public SQLExpressTests(SiteFixture site) { }
+		private readonly SiteFixture Site;
+		public SQLExpressTests(SiteFixture site) { Site = site; }
 
 		[Fact]
 		public void ExecSqlCmd_ThenGetDataView_ReturnsTheRows_ThenTheCache()
@@ -24,9 +26,13 @@ namespace FENLANIX.Class.Tests
 		}
 
 		[Fact]
-		public void DataReaderToArray_GivesTheRows_NullAsEmpty()
+		public void DataReaderToArray_GivesTheRows_NullAsEmpty_OnTheConnectionOfTheKeyGivenToOpenSQLDB()
 		{
-			Assert.Equal("A001|3|\nA002||x\n", SiteFixture.Fetch("Jobs.aspx?job=sqlreader"));
+			string config = Path.Combine(Site.SitePath, "bin", "FENLANIX.Class.Config");
+			string kept = File.ReadAllText(config);
+			File.WriteAllText(config, kept.Replace("<ConfigConnectionString>", "<ConfigConnectionString><add key=\"ClosedConnSQL\" value=\"Data Source=127.0.0.1,1;UID=sa;PWD=\" />"));
+			try { Assert.Equal("A|001|3|\nA002||x\n", SiteFixture.Fetch("Jobs.aspx?job=sqlreader")); }
+			finally { File.WriteAllText(config, kept); }
 		}
 	}
 }

@@ -24,11 +24,13 @@
 		switch (Request["job"])
 		{
 			case "config":
-				Response.Write(GetFENLANIXConfig("ChinaFieldName", string.Empty) + "\n" + GetFENLANIXConfig("NoSuchKey", "預設值") + "\n" + GetAppSetting("SiteTitle", string.Empty));
+				Response.Write(GetFENLANIXConfig("ChinaFieldName", string.Empty) + "\n" + GetFENLANIXConfig("NoSuchKey", "預設值") + "\n" + GetAppSetting("SiteTitle", string.Empty) + "\n" + GetAppSetting("NoSuchSetting", "預設值"));
 				break;
 			case "excel":
 				if (Request["readrow"] != null) GenerateExcelReadRow += delegate(object Value) { return Value is string ? "*" + Value + "*" : Value.ToString(); };
-				GenerateExcel(Sample());
+				DataTable ObjExcelTable = Sample();
+				ObjExcelTable.Columns.Add("Date");
+				GenerateExcel(ObjExcelTable);
 				Response.Write(GetDownLoadFileName);
 				break;
 			case "xmlwrite":
@@ -67,10 +69,11 @@
 				catch (FENLANIX.Class.FENLANIXException Ex) { Response.Write("FENLANIXException " + Ex.Message); }
 				break;
 			case "sqlreader":
-				ObjSQL = new FENLANIX.Class.SQLExpress();
-				SqlConnection ObjConn = ObjSQL.OpenSQLDB();
+				ObjSQL = new FENLANIX.Class.SQLExpress("ClosedConnSQL");
+				ObjSQL.OpenSQLDB();
+				SqlConnection ObjConn = ObjSQL.OpenSQLDB("DefaultConnSQL");
 				ObjConn.Open();
-				string[,] Rows = (string[,])ObjSQL.DataReaderToArray(new SqlCommand("SELECT 'A001', 3, NULL UNION ALL SELECT 'A002', NULL, 'x'", ObjConn).ExecuteReader());
+				string[,] Rows = (string[,])ObjSQL.DataReaderToArray(new SqlCommand("SELECT 'A|001', 3, NULL UNION ALL SELECT 'A002', NULL, 'x'", ObjConn).ExecuteReader());
 				ObjConn.Close();
 				for (int i = 0; i < Rows.GetLength(0); i++) Response.Write(Rows[i, 0] + "|" + Rows[i, 1] + "|" + Rows[i, 2] + "\n");
 				break;

@@ -127,7 +127,7 @@ namespace FENLANIX.Class {
 		public System.Data.OleDb.OleDbConnection OpenDB(string KeySetting)
 		{   
 			_KeySetting = KeySetting;
-			if	(ConnectionString.Length==0)	SetConnString();
+			SetConnString();
 			ObjConn = new OleDbConnection(ConnectionString); 
 			return ObjConn; 
 		}
@@ -170,9 +170,11 @@ namespace FENLANIX.Class {
 			if (ds==null) ds = new System.Data.DataSet(); 
 			if (ObjAdp==null) ObjAdp = new OleDbDataAdapter(SqlCmd,ObjConn);
 			else ObjAdp.SelectCommand.CommandText=SqlCmd; 
+			ObjAdp.SelectCommand.Connection=ObjConn;
 			try 
 			{   
 				ObjConn.Open();
+				if (ds.Tables[TableName]!=null) ds.Tables[TableName].Clear();
 				ObjAdp.Fill(ds,TableName);
 				ObjConn.Close(); 
 				IsFill=true;
@@ -180,6 +182,7 @@ namespace FENLANIX.Class {
 			catch (System.Exception ex) 
 			{
 				ErrorMsg = ex.Message;
+				ObjConn.Close();
 			}
 			if (IsFill == true)
 				return ds.Tables[TableName].DefaultView;
@@ -193,7 +196,7 @@ namespace FENLANIX.Class {
 		/// <param name="TableName">已執行 GetDataView 方法的TableName</param>
 		public System.Data.DataView GetCacheDataView(string TableName)
 		{    
-			if (ds != null && ds.Tables[TableName].DefaultView !=null) 
+			if (ds != null && ds.Tables[TableName] !=null) 
 				return ds.Tables[TableName].DefaultView; 
 			else
 				return null; 
@@ -207,27 +210,24 @@ namespace FENLANIX.Class {
 		{
 			System.Collections.ArrayList arrData = new System.Collections.ArrayList();
 			int m,n;
-			string strData;
+			string[] celData;
 			while (DataReader.Read()) //循環讀取數據到數組列表中
 			{
-				strData = "";
-				//將一行數據合併成一個字符串用"|"隔開
+				celData = new string[DataReader.FieldCount];
+				//將一行數據逐欄放入字串陣列
 				for (n = 0; n < DataReader.FieldCount; n++)
 				{                  
 					if (DataReader.IsDBNull(n))
-						strData = strData + "|";
+						celData[n] = "";
 					else
-						strData = strData + DataReader.GetValue(n) + "|";
+						celData[n] = DataReader.GetValue(n).ToString();
 				}
-				arrData.Add(strData.Substring(0,strData.Length - 1));
+				arrData.Add(celData);
 			}
-			string strLineData;
-			string[] celData;
 			string[,] Return_Str = new string[arrData.Count, DataReader.FieldCount];
 			for (m = 0; m <arrData.Count; m++)
 			{ 
-				strLineData = arrData[m].ToString(); 
-				celData = strLineData.Split(char.Parse("|") ); 
+				celData = (string[])arrData[m]; 
 				for (n = 0; n <celData.Length; n++)
 				{
 					Return_Str[m, n] =celData[n];

@@ -160,13 +160,15 @@ namespace FENLANIX.Class {
 				{
 					// 假如原始大小設定為零
 
-					if (widthPre==0) {widthPre=1;heightPre=1;}
+					if (widthPre==0 || heightPre==0) {widthPre=1;heightPre=1;}
 					else if (heightPre > widthPre) heightPre = widthPre;
 					else widthPre = heightPre;
 
 					newHeight=OldHeight * widthPre;
 					newWidth=OldWidth * heightPre;
     
+					// 索引色(如 GIF)無法建立 Graphics, 改用 32 位元色
+					if ((pixfmt & PixelFormat.Indexed) != 0) pixfmt = PixelFormat.Format32bppArgb;
 					newimg = new Bitmap(decimal.ToInt32(newWidth), decimal.ToInt32(newHeight), pixfmt);
 					g = Graphics.FromImage(newimg);
 					RectangleF newbitmapArea=new System.Drawing.RectangleF(0,0, decimal.ToInt32(newWidth) , decimal.ToInt32(newHeight));

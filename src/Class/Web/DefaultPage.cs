@@ -47,8 +47,7 @@ namespace FENLANIX.Class {
 		public string GetAppSetting(string configKey,string defaultValue)
 		{
 
-			System.Configuration.AppSettingsReader Reader=new System.Configuration.AppSettingsReader();
-			object iCity = Reader.GetValue(configKey, typeof(System.String));
+			object iCity = System.Configuration.ConfigurationManager.AppSettings[configKey];
 			if (iCity!=null) return iCity.ToString();
 			else			return defaultValue;
 		}
@@ -292,7 +291,7 @@ namespace FENLANIX.Class {
 		#region GetChinaFieldName(取得中文欄位名稱)
 		private string GetChinaFieldName(string [] SourceText,string FindText)
 		{
-			foreach(string _SourceText in SourceText) if (_SourceText.ToUpper().IndexOf(FindText) != -1) { FindText=_SourceText.Substring(FindText.Length); break; }
+			foreach(string _SourceText in SourceText) if (_SourceText.ToUpper().IndexOf(FindText) == 0) { FindText=_SourceText.Substring(FindText.Length); break; }
 			return FindText;
 		}
 		#endregion
@@ -432,6 +431,9 @@ namespace FENLANIX.Class {
 						int ChkInt;
 						if (!int.TryParse(SqlCommandData, out ChkInt)) throw new FENLANIXException("數值格式有問題!!!");
 						break;  
+					default: 
+						SqlCommandData = "'" + SqlCommandData.Replace("'","''") + "'";
+						break;
 				}
 				return SqlCommandData;
 			}

@@ -116,7 +116,7 @@ namespace FENLANIX.Class
 			{
 				objStream = new StreamReader(File.OpenRead(FilePhyPath), System.Text.Encoding.Default);
 				while(objStream.Peek() > -1) 
-					vOutput += objStream.ReadLine() ;
+					vOutput += objStream.ReadLine() + "\r\n" ;
 				objStream.Close();
 			}
 			else
@@ -150,7 +150,6 @@ namespace FENLANIX.Class
 			this.Fields["http://schemas.microsoft.com/cdo/configuration/smtpconnectiontimeout"] = (int) _SmtpConnectionTimeout;
 			if (_SmtpServer != null)
 				SmtpMail.SmtpServer = this._SmtpServer;
-			this.Body = this.Body + "<BR><BR>\r\n\r\n" + _SmtpServer ;
 			try
 			{
 				SmtpMail.Send(this);

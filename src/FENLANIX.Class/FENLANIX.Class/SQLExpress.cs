@@ -75,9 +75,11 @@ namespace FENLANIX.Class
 		}
 		public SqlConnection OpenSQLDB(string KeySetting)
 		{
+			if(KeySetting != _KeySetting) ConnectionString = String.Empty;
 			_KeySetting = KeySetting;
 			if(ConnectionString.Length == 0) SetConnString();
 			if(ObjConn == null) ObjConn = new SqlConnection(ConnectionString);
+			else if(ObjConn.State == ConnectionState.Closed) ObjConn.ConnectionString = ConnectionString;
 			return ObjConn ;
 		}
 		public bool ExecSqlCmd(string SqlCmd)
@@ -170,25 +172,23 @@ namespace FENLANIX.Class
 		public Array DataReaderToArray(SqlDataReader DataReader)
 		{
 			System.Collections.ArrayList ObjArrayL = new System.Collections.ArrayList();
-			string StrTemp;
+			string[] vC;
 			while(DataReader.Read())
 			{
-				StrTemp ="" ;
+				vC = new string[DataReader.FieldCount] ;
 				for(int i=0; i < DataReader.FieldCount ;i++)
 				{
 					if(!DataReader.IsDBNull(i)) 
-						StrTemp += DataReader.GetValue(i) + "|";	
+						vC[i] = DataReader.GetValue(i).ToString();	
 					else 
-						StrTemp += "|";
+						vC[i] = "";
 				}
-				ObjArrayL.Add(StrTemp.Substring(0,StrTemp.Length -1));
+				ObjArrayL.Add(vC);
 			}
-			string[] vC;
 			string[,] vA = new string[ObjArrayL.Count,DataReader.FieldCount] ;
 			for(int y=0 ; y < ObjArrayL.Count ; y++)
 			{
-				StrTemp = ObjArrayL[y].ToString() ; 
-				vC = StrTemp.Split('|');
+				vC = (string[])ObjArrayL[y] ; 
 				for (int x=0 ; x < vC.Length ; x++)
 					vA[y,x] = vC[x] ;
 			}

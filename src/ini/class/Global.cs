@@ -28,7 +28,7 @@ namespace FENLANIX.Class.ini {
 		#endregion
 		#region 設定檔內容
 		/// <summary>
-		/// 取得設定檔資料(設定檔不存在或無法讀取時重新建立)
+		/// 取得設定檔資料(設定檔不存在時重新建立; 存在但無法讀取時不覆寫, 回傳預設值)
 		/// </summary>
 		/// <param name="configKey">設定檔的key</param>
 		/// <param name="defaultValue">找不到時的預設值</param>
@@ -51,6 +51,7 @@ namespace FENLANIX.Class.ini {
 			} 
 			catch 
 			{
+				if (System.IO.File.Exists(configPath)) return defaultValue;
 				Writer = new System.Xml.XmlTextWriter(configPath,null);
 				Writer.Formatting= System.Xml.Formatting.Indented;
 				Writer.WriteStartDocument();
@@ -88,7 +89,7 @@ namespace FENLANIX.Class.ini {
 				Writer.WriteEndElement();
 				Writer.Flush();
 				Writer.Close();
-				configValue="Initial Catalog=[DataBaseName];Data Source=[HostName];UID=sa;PWD=";
+				configValue=defaultValue;
 			} 
 			finally
 			{
