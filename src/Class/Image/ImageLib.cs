@@ -21,7 +21,7 @@ namespace FENLANIX.Class {
 		#region 類別專用變數
 
 		private string _ImageSrc;
-		private string _ImgaeSavePath;
+		private string _ImageSavePath;
 		private decimal _SetWidth;
 		private decimal _SetHeight; 
 
@@ -65,7 +65,7 @@ namespace FENLANIX.Class {
 		{
 			set
 			{
-				_ImgaeSavePath = value;
+				_ImageSavePath = value;
 			}
 		}
 
@@ -121,29 +121,29 @@ namespace FENLANIX.Class {
 				decimal newWidth;
 				Bitmap newimg;
 				Graphics g;
-				ImageFormat ImgageInfoType ;
+				ImageFormat ImageInfoType ;
 
 				System.IO.FileInfo FileInfo = new System.IO.FileInfo(_ImageSrc);
                
 				switch ( FileInfo.Extension.TrimStart('.').ToUpper() ) 
 				{
 					case "JPG":
-						ImgageInfoType=System.Drawing.Imaging.ImageFormat.Jpeg ;
+						ImageInfoType=System.Drawing.Imaging.ImageFormat.Jpeg ;
 						break;
 					case "JPEG":
-						ImgageInfoType=System.Drawing.Imaging.ImageFormat.Jpeg ;
+						ImageInfoType=System.Drawing.Imaging.ImageFormat.Jpeg ;
 						break;
 					case "GIF":
-						ImgageInfoType=System.Drawing.Imaging.ImageFormat.Gif ;
+						ImageInfoType=System.Drawing.Imaging.ImageFormat.Gif ;
 						break;
 					case "PNG":
-						ImgageInfoType=System.Drawing.Imaging.ImageFormat.Png ;
+						ImageInfoType=System.Drawing.Imaging.ImageFormat.Png ;
 						break;
 					case "ICON":
-						ImgageInfoType=System.Drawing.Imaging.ImageFormat.Icon ;
+						ImageInfoType=System.Drawing.Imaging.ImageFormat.Icon ;
 						break;
 					default:
-						ImgageInfoType=System.Drawing.Imaging.ImageFormat.Jpeg ;
+						ImageInfoType=System.Drawing.Imaging.ImageFormat.Jpeg ;
 						break;
 				} 
 				FileInfo=null;
@@ -153,19 +153,19 @@ namespace FENLANIX.Class {
 				//以下開始縮圖；
 				//newheight 和 newwidth 計算縮圖的縱横比；假如原檔大於此設定大小才執行縮圖
 		
-				decimal heightPre=_SetWidth / OldWidth ; 
-				decimal widthPre=_SetHeight / OldHeight; 
+				decimal widthPre=_SetWidth / OldWidth ; 
+				decimal heightPre=_SetHeight / OldHeight; 
     
-				if (decimal.ToDouble(heightPre)<1 || decimal.ToDouble(widthPre)<1 )
+				if (widthPre<1 || heightPre<1 )
 				{
 					// 假如原始大小設定為零
 
 					if (widthPre==0 || heightPre==0) {widthPre=1;heightPre=1;}
-					else if (heightPre > widthPre) heightPre = widthPre;
-					else widthPre = heightPre;
+					else if (widthPre > heightPre) widthPre = heightPre;
+					else heightPre = widthPre;
 
-					newHeight=OldHeight * widthPre;
-					newWidth=OldWidth * heightPre;
+					newHeight=OldHeight * heightPre;
+					newWidth=OldWidth * widthPre;
     
 					// 索引色(如 GIF)無法建立 Graphics, 改用 32 位元色
 					if ((pixfmt & PixelFormat.Indexed) != 0) pixfmt = PixelFormat.Format32bppArgb;
@@ -178,8 +178,8 @@ namespace FENLANIX.Class {
 					g.DrawImage(oldimg, newbitmapArea, oldbitmapArea, grUnit); 
   
 					//將縮圖後之Bitmap 另存成新檔
-					if (File.Exists(_ImgaeSavePath)) File.Delete(_ImgaeSavePath); 
-					newimg.Save(_ImgaeSavePath, ImgageInfoType);
+					if (File.Exists(_ImageSavePath)) File.Delete(_ImageSavePath); 
+					newimg.Save(_ImageSavePath, ImageInfoType);
 
 					//釋放資源 
 					g.Dispose(); 
@@ -190,7 +190,7 @@ namespace FENLANIX.Class {
 				else
 				{ 
 					oldimg.Dispose();
-					System.IO.File.Copy(_ImageSrc,_ImgaeSavePath,true);
+					System.IO.File.Copy(_ImageSrc,_ImageSavePath,true);
 				}  
 
 				//--------------------------------------------------------------------
