@@ -47,8 +47,8 @@ namespace FENLANIX.Class {
 		public string GetAppSetting(string configKey,string defaultValue)
 		{
 
-			object iCity = System.Configuration.ConfigurationManager.AppSettings[configKey];
-			if (iCity!=null) return iCity.ToString();
+			string AppValue = System.Configuration.ConfigurationManager.AppSettings[configKey];
+			if (AppValue!=null) return AppValue;
 			else			return defaultValue;
 		}
 
@@ -196,7 +196,7 @@ namespace FENLANIX.Class {
 		public event GenerateExcelHandler GenerateExcelReadRow; 
 
 		#endregion
-		#region Method(產生indows Excel)
+		#region Method(產生Windows Excel)
 		/// <summary>
 		/// 製造Excel檔案(以DataTable所搜尋出來)
 		/// </summary>
@@ -220,22 +220,22 @@ namespace FENLANIX.Class {
 		private void _GenerateExcel(DataTable ObjDataTable,string FileName){
 			string HTMLBody_TB,HTMLEnd_TR,HTMLEnd_TD,HTMLBody_TD;
 			string HTMLBody_TR = string.Empty;
-			string Ww3root; 
+			string DownLoadPhyPath; 
 			string _SetTempText;
 
 			// 設定輸出的實際位置從設定檔裡讀取
 			
 			string TempFileLocation = GetFENLANIXConfig("DownLoadPath",string.Empty); 
    
-			if (TempFileLocation.IndexOf(":") != -1) Ww3root = TempFileLocation;
-			else Ww3root= ini.Globals.ApplicationPhyPath + TempFileLocation;
+			if (TempFileLocation.IndexOf(":") != -1) DownLoadPhyPath = TempFileLocation;
+			else DownLoadPhyPath= ini.Globals.ApplicationPhyPath + TempFileLocation;
 			
 			// 開啟暫存檔，將 Excel Source 寫入暫存檔
 
 			//檔名
 			_DownLoadFileName = FileName + ".XLS";
 			//建立檔案Stream
-			System.IO.StreamWriter sw = new System.IO.StreamWriter(ini.Globals.ChkPhyPathExists(Ww3root) + _DownLoadFileName);
+			System.IO.StreamWriter sw = new System.IO.StreamWriter(ini.Globals.ChkPhyPathExists(DownLoadPhyPath) + _DownLoadFileName);
 
 			sw.WriteLine("<html>");
 			sw.WriteLine("<head>");
@@ -261,8 +261,8 @@ namespace FENLANIX.Class {
             string [] ChinaFieldName = TempChinaFieldName.Split('|');
 
 			//印出欄位 
-			foreach (System.Data.DataColumn DataRow in ObjDataTable.Columns)
-				HTMLBody_TR = HTMLBody_TR + HTMLBody_TD + GetChinaFieldName(ChinaFieldName,DataRow.ToString().ToUpper()) + HTMLEnd_TD;
+			foreach (System.Data.DataColumn DataColumn in ObjDataTable.Columns)
+				HTMLBody_TR = HTMLBody_TR + HTMLBody_TD + GetChinaFieldName(ChinaFieldName,DataColumn.ToString().ToUpper()) + HTMLEnd_TD;
 
 			HTMLBody_TR = HTMLBody_TR + HTMLEnd_TR;
 			sw.WriteLine(HTMLBody_TR); 
@@ -278,7 +278,7 @@ namespace FENLANIX.Class {
  
 					if (GenerateExcelReadRow != null) _SetTempText = GenerateExcelReadRow(DataRow[DataColumn]);
  
-					HTMLBody_TR = HTMLBody_TR + (DataRow[DataColumn].GetType() == System.Type.GetType("System.DateTime") ?  HTMLBody_TD.Replace("<TD>", "<TD Class=\"DateTime\">"): HTMLBody_TD) + (DataRow[DataColumn].GetType() == System.Type.GetType("System.DateTime") ?  DateTime.Parse(_SetTempText).ToString("yyyy/MM/dd HH:mm:ss") : _SetTempText) + HTMLEnd_TD;
+					HTMLBody_TR = HTMLBody_TR + (DataRow[DataColumn].GetType() == typeof(DateTime) ?  HTMLBody_TD.Replace("<TD>", "<TD Class=\"DateTime\">"): HTMLBody_TD) + (DataRow[DataColumn].GetType() == typeof(DateTime) ?  DateTime.Parse(_SetTempText).ToString("yyyy/MM/dd HH:mm:ss") : _SetTempText) + HTMLEnd_TD;
 				}
 				HTMLBody_TR = HTMLBody_TR + HTMLEnd_TR;
 				sw.WriteLine(HTMLBody_TR); 
