@@ -141,13 +141,13 @@ namespace FENLANIX.Class
 			if(_EnumSmtpAuthenticate != EnumSmtpAuthenticate.Anonymous)
 			{
 				this.Fields["http://schemas.microsoft.com/cdo/configuration/smtpauthenticate"] = (int) _EnumSmtpAuthenticate;
-				this.Fields["http://schemas.microsoft.com/cdo/configuration/sendusername"] = (string) _SendUserName;
-				this.Fields["http://schemas.microsoft.com/cdo/configuration/sendpassword"] = (string) _SendPassword;
+				this.Fields["http://schemas.microsoft.com/cdo/configuration/sendusername"] = _SendUserName;
+				this.Fields["http://schemas.microsoft.com/cdo/configuration/sendpassword"] = _SendPassword;
 			}
 			this.Fields["http://schemas.microsoft.com/cdo/configuration/languagecode"] = 1028;
-			this.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"] = (int) _SmtpServerPort;
+			this.Fields["http://schemas.microsoft.com/cdo/configuration/smtpserverport"] = _SmtpServerPort;
 			this.Fields["http://schemas.microsoft.com/cdo/configuration/smtpusessl"] = _IsSmtpUseSSL ;
-			this.Fields["http://schemas.microsoft.com/cdo/configuration/smtpconnectiontimeout"] = (int) _SmtpConnectionTimeout;
+			this.Fields["http://schemas.microsoft.com/cdo/configuration/smtpconnectiontimeout"] = _SmtpConnectionTimeout;
 			if (_SmtpServer != null)
 				SmtpMail.SmtpServer = this._SmtpServer;
 			try
