@@ -37,8 +37,8 @@ namespace FENLANIX.Class.ini {
 			System.Xml.XmlTextReader Reader=null;
 			System.Xml.XmlTextWriter Writer=null; 
 
-			System.Type BasePath = typeof(FENLANIX.Class.DBExpress); 
-			string configPath=System.IO.Path.Combine(ini.Globals.ApplicationPhyPath, "bin", BasePath.Namespace + ".Config");			
+			System.Type BaseType = typeof(FENLANIX.Class.DBExpress); 
+			string configPath=System.IO.Path.Combine(ini.Globals.ApplicationPhyPath, "bin", BaseType.Namespace + ".Config");			
 			string configValue="";
 			try 
 			{
