@@ -37,7 +37,7 @@ namespace FENLANIX.Class
 		{
 			SetFileName = SetFileName + ".xml" ;
 			System.Data.DataSet ObjDataSet = new DataSet() ;
-			System.Xml.XmlTextReader ObjXmlReader=new System.Xml.XmlTextReader(Globals.ChkPhyPathExists(XmlPhyPath) + SetFileName );
+			Globals.ChkPhyPathExists(XmlPhyPath);
 			try 
 			{
 				System.Xml.XmlReaderSettings ObjSettings = new System.Xml.XmlReaderSettings();
@@ -52,7 +52,6 @@ namespace FENLANIX.Class
 			{
 				throw new FENLANIXException( "開啟 "+ Globals.SafeConfigString("DownLoadPath",string.Empty) + SetFileName +" 檔案發生錯誤，檔案可能不存在!!!") ;
 			}
-			ObjXmlReader.Close() ;
 			return ObjDataSet.Tables[0] ;
 		}
 	}
